@@ -208,7 +208,7 @@ namespace Eureka.Lib.Documentation
             Match match = Regex.Match(item.Code, reGlobalFunction);
             string name = match.Groups[1].Value.Trim();
             string dataType = GetLastDataType(match, "void");
-            CreateFunctionNode(item, name, dataType);
+            fileNode.AppendChild(CreateFunctionNode(item, name, dataType));
         }
 
         private void ParseGlobalVariable(DocItem item)

@@ -11,7 +11,7 @@ namespace Eureka.Lib.IE
 		{
 			ArrayList list = new ArrayList();
 			ShellWindowsClass dom = new ShellWindowsClass();
-			foreach(InternetExplorer ie in dom)
+			foreach(SHDocVw.InternetExplorer ie in dom)
 			{
 				try
 				{

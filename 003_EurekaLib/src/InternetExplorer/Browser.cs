@@ -22,8 +22,7 @@ namespace Eureka.Lib.InternetExplorer
 		{
 			instance = ie;
 			hWnd = ie.HWND;
-			ProcessInspector pi = new ProcessInspector();
-			processId = pi.GetProcessByWindow(hWnd).Id;
+			processId = ProcessInspector.GetProcessByWindow(hWnd).Id;
 		}
 
 		public string URL {
@@ -63,8 +62,7 @@ namespace Eureka.Lib.InternetExplorer
 
 		public int GetMemoryUsage()
 		{
-			ProcessInspector p = new ProcessInspector();
-			System.Diagnostics.Process proc = p.GetProcessById(processId);
+			System.Diagnostics.Process proc = ProcessInspector.GetProcessById(processId);
 			return proc.WorkingSet;
 		}
 

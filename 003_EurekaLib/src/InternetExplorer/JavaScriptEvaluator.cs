@@ -51,7 +51,7 @@ namespace Eureka.Lib.InternetExplorer
 
 		public TimedEvalResult TimedEval(string code)
 		{
-			CodeTimer timer = new CodeTimer();
+			Eureka.Lib.Util.Timer timer = new Eureka.Lib.Util.Timer();
 			timer.Start();
 			object result = Eval(code);
 			timer.Stop();

@@ -58,7 +58,7 @@ namespace Eureka.Lib.Memory
 			}
 			else
 			{
-				return "blah";
+				return data;
 			}
 		}
 	}

@@ -1,0 +1,56 @@
+/**
+ * Shapes and helpers.
+ */
+
+/**
+ * How many shapes were made.
+ */
+var count /*: Number */ = 0;
+
+/**
+ * Adds two numbers.
+ * @param a The first.
+ * @param b The second.
+ */
+function add(a /*: Number */, b /*: Number */) /*: Number */ {
+	return a + b;
+}
+
+/**
+ * A point on the plane.
+ * @constructor
+ * @param x Across.
+ * @param y Down.
+ */
+function Point(x /*: Number */, y /*: Number */) {
+	this.x = x;
+	this.y = y;
+}
+
+/**
+ * The distance from the origin.
+ */
+Point.prototype.length = function() /*: Number */ {
+	return Math.sqrt(this.x * this.x + this.y * this.y);
+};
+
+/**
+ * Helpers for shapes.
+ */
+var Shapes = {
+	/**
+	 * Makes a point.
+	 * @param x Across.
+	 */
+	make: function(x /*: Number */) /*: Point */ {
+		return new Point(x, 0);
+	}
+};
+
+/**
+ * Repeats the string.
+ * @param n How many times.
+ */
+String.prototype.repeatTimes = function(n /*: Number */) /*: String */ {
+	return new Array(n + 1).join(this);
+};
