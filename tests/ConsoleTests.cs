@@ -146,6 +146,12 @@ namespace Eureka.Tests
             CommandEvaluator eval = Attached();
             Assert.Matches("^Result: 3" + Environment.NewLine + "Time: \\d+ms$", eval.Eval("#time 1+2"));
             Assert.Equal(rm.GetString("Message.NoCode"), eval.Eval("#time"));
+
+            Eureka.Lib.Util.Timer timer = new Eureka.Lib.Util.Timer();
+            timer.Start();
+            timer.Stop();
+            System.Threading.Thread.Sleep(50);
+            Assert.True(timer.Elapsed < 20, "a stopped timer keeps its time");
         }
 
         [Fact]

@@ -26,6 +26,7 @@ namespace Eureka.Tests
             XmlNode file = xml.SelectSingleNode("/eurekadoc/file[@name='shapes.js']");
             Assert.Equal("Shapes and helpers.", file.SelectSingleNode("desc").InnerText);
             Assert.Equal("Number", file.SelectSingleNode("var[@name='count']/@type").Value);
+            Assert.Equal("How many shapes were made.", file.SelectSingleNode("var[@name='count']/desc").InnerText);
             Assert.Equal("Number", file.SelectSingleNode("function[@name='add']/@type").Value);
             XmlNode point = file.SelectSingleNode("class[@name='Point']");
             Assert.Equal("A point on the plane.", point.SelectSingleNode("desc").InnerText);
@@ -37,6 +38,8 @@ namespace Eureka.Tests
             Assert.Equal("Point", make.Attributes["type"].Value);
             Assert.Equal("true", make.Attributes["static"].Value);
             Assert.Equal("String", file.SelectSingleNode("extension[@name='String']/function[@name='repeatTimes']/@type").Value);
+            Assert.Equal("Number", file.SelectSingleNode("class[@name='Num']/function[@name='twice']/@type").Value);
+            Assert.Null(file.SelectSingleNode("extension[@name='']"));
             Assert.Throws<ApplicationException>(() => DocParser.Parse("var x = 1;"));
         }
 
@@ -57,8 +60,11 @@ namespace Eureka.Tests
             manager.AddObject(activeX, "a control");
             Assert.Equal(JavaScriptMemoryChunkType.ActiveXObject, manager.GetObject(6).Type);
             Assert.Equal("a control", manager.GetObject(6).Data);
+            Assert.Equal(1, manager.GetObject(6).ReferenceCount);
             manager.Clear();
             Assert.Equal(0, manager.ObjectCount);
+            manager.AddElement(doc.body, false);
+            Assert.Equal(6, manager.ObjectCount);
         }
 
         [Fact]

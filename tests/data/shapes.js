@@ -3,8 +3,11 @@
  */
 
 /**
- * How many shapes were made.
+ * Set before any class.
  */
+this.early = 1;
+
+/** How many shapes were made. */
 var count /*: Number */ = 0;
 
 /**
@@ -53,4 +56,29 @@ var Shapes = {
  */
 String.prototype.repeatTimes = function(n /*: Number */) /*: String */ {
 	return new Array(n + 1).join(this);
+};
+
+/**
+ * Makes the default point.
+ */
+makeDefault = function() {
+	return new Point(0, 0);
+};
+
+/**
+ * The default size.
+ */
+size = 1;
+
+/**
+ * A mark on the number line.
+ * @constructor
+ */
+function Num() {
+}
+
+/**
+ * Twice the mark.
+ */
+Num.prototype.twice = function() /*: Number */ {
 };

@@ -45,7 +45,7 @@ namespace Eureka.Lib.Core
 
 		public long Elapsed {
 			get {
-				if (elapsed > 0) {
+				if (stop != 0) {
 					return elapsed;
 				} else {
 					return GetTickCount() - start;
@@ -63,6 +63,7 @@ namespace Eureka.Lib.Core
 		public void Start()
 		{
 			start = GetTickCount();
+			stop = 0;
 		}
 
 		public void Stop()

@@ -32,11 +32,14 @@ namespace Eureka.Lib.Documentation
 				if(begin > -1)
 				{
 					string documentation = line + "\n";
-					while((line = reader.ReadLine()) != null && line.IndexOf("*/") == -1)
+					if(line.IndexOf("*/", begin + 3) == -1)
 					{
+						while((line = reader.ReadLine()) != null && line.IndexOf("*/") == -1)
+						{
+							documentation += line + "\n";
+						}
 						documentation += line + "\n";
 					}
-					documentation += line + "\n";
 
 					string code = "";
 					while((line = reader.ReadLine()) != null && line.Trim() != "" && line.IndexOf(";") == -1 && line.IndexOf("{") == -1)

@@ -13,6 +13,7 @@ namespace Eureka.Lib.Documentation
 		private const string reDocItemWithName	= @"^\s*\*\s*@(param|throws)\s+(\S*)\s*?(.*)$";
 		private const string reDocItemWithOutDesc = @"^\s*\*\s*@(\S+)\s*$";
 		private const string reDocEnd			= @"^\s*\*/$";
+		private const string reDocOneLine		= @"^\s*/\*\*(.*)\*/\s*$";
 
 		public DocParser()
 		{
@@ -33,8 +34,12 @@ namespace Eureka.Lib.Documentation
 			XmlElement current = xmlelement;
 
 			string line = reader.ReadLine();
-			if(Regex.IsMatch(line, reDocBegin))
+			if(line != null && Regex.IsMatch(line, reDocBegin))
 			{
+				if(Regex.IsMatch(line, reDocOneLine))
+				{
+					xmlelement.InnerText = Regex.Match(line, reDocOneLine).Groups[1].Value.Trim();
+				}
 				while((line = reader.ReadLine()) != null)
 				{
 					if(Regex.IsMatch(line, reDocEnd))

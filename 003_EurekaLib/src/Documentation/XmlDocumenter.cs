@@ -40,9 +40,11 @@ namespace Eureka.Lib.Documentation
         /// <returns></returns>
         public XmlDocument Document(XmlDocument document, string filename)
         {
-            StreamReader reader = File.OpenText(filename);
-            this.document = document;
-            return Document(document, reader, filename);
+            using (StreamReader reader = File.OpenText(filename))
+            {
+                this.document = document;
+                return Document(document, reader, filename);
+            }
         }
 
         /// <summary>
@@ -260,7 +262,7 @@ namespace Eureka.Lib.Documentation
             Match match = Regex.Match(item.Code, reClassMethod);
             string fullname = match.Groups[1].Value.Trim();
             string name = fullname.Substring(fullname.LastIndexOf(".") + 1);
-            string className = fullname.Substring(0, fullname.LastIndexOf("."));
+            string className = fullname.Substring(0, Math.Max(fullname.LastIndexOf("."), 0));
             
             string dataType = GetLastDataType(match, "void");
             XmlElement methodNode = CreateFunctionNode(item, name, dataType);
@@ -324,7 +326,7 @@ namespace Eureka.Lib.Documentation
         {
             Match match = Regex.Match(item.Code, reClassProperty);
             string fullname = match.Groups[1].Value.Trim();
-            string className = fullname.Substring(0, fullname.LastIndexOf("."));
+            string className = fullname.Substring(0, Math.Max(fullname.LastIndexOf("."), 0));
             string name = fullname.Substring(fullname.LastIndexOf(".") + 1);
             
             string dataType = GetLastDataType(match, "Object");
@@ -475,7 +477,7 @@ namespace Eureka.Lib.Documentation
             for (int i = 0; i < paramNodes.Count; i++)
             {
                 XmlElement paramNode = paramNodes[i] as XmlElement;
-                Match match = Regex.Match(item.Code, paramNode.GetAttribute("name") + @"\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)");
+                Match match = Regex.Match(item.Code, @"(?<![$\w])" + Regex.Escape(paramNode.GetAttribute("name")) + @"\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)");
                 if (match.Success)
                 {
                     paramNode.SetAttribute("type", Regex.Replace(match.Groups[1].Value.Trim(), @"/\*:\s*(.+?)\s*\*/", "$1"));
@@ -507,7 +509,7 @@ namespace Eureka.Lib.Documentation
 
         private XmlNode GetClassNode(string name)
         {
-            if (nativeClasses.IndexOf(name) > -1)
+            if (nativeClasses.IndexOf("|" + name + "|") > -1)
             {
                 XmlNode extNode = document.SelectSingleNode("//extension[@name='" + name + "']");
                 if (extNode != null)

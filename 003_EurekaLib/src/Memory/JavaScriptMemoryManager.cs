@@ -22,6 +22,7 @@ namespace Eureka.Lib.Memory
 			IntPtr pUnk = Marshal.GetIUnknownForObject(obj);
 			if(pointers.Contains(pUnk))
 			{
+				Marshal.Release(pUnk);
 				return;
 			}
 			pointers.Add(pUnk);
@@ -72,7 +73,6 @@ namespace Eureka.Lib.Memory
 		public void AddObject([MarshalAs(UnmanagedType.IUnknown)]Object obj, string data)
 		{
 			IntPtr pUnk = Marshal.GetIUnknownForObject(obj);
-			Marshal.AddRef(pUnk);
 			objects.Add(new JavaScriptMemoryChunk(JavaScriptMemoryChunkType.ActiveXObject, pUnk, data));
 		}
 
@@ -94,6 +94,7 @@ namespace Eureka.Lib.Memory
 				Marshal.Release(chunk.Pointer);
 			}
 			objects.Clear();
+			pointers.Clear();
 		}
 	}
 }

@@ -1,10 +1,14 @@
 using System;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 
 namespace Eureka.Lib.Memory
 {
 	public class ProcessInspector
 	{
+		[DllImport("user32.dll")]
+		private static extern int GetWindowThreadProcessId(int hWnd, out int processId);
+
 		public static Process GetProcessByWindow(int hWnd)
 		{
 			Process[] processes = Process.GetProcesses();
@@ -17,7 +21,9 @@ namespace Eureka.Lib.Memory
 				}
 			}
 
-			return null;
+			int pId;
+			GetWindowThreadProcessId(hWnd, out pId);
+			return GetProcessById(pId);
 		}
 
 		public static Process GetProcessById(int pId)

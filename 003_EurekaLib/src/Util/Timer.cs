@@ -17,7 +17,7 @@ namespace Eureka.Lib.Util
 		{
 			get 
 			{ 
-				if(elapsed > 0)
+				if(stop != 0)
 					return elapsed;
 				else
 					return System.Environment.TickCount - start;
@@ -34,6 +34,7 @@ namespace Eureka.Lib.Util
 		public void Start()
 		{
 			start = System.Environment.TickCount;
+			stop = 0;
 		}
 
 		public void Stop()
