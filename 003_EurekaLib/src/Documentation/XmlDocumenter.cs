@@ -176,27 +176,27 @@ namespace Eureka.Lib.Documentation
 
         private const string reEquals = @"\s*=\s*";
         private const string reIdentifier = @"[$_a-zA-Z][$_a-z0-9A-Z]*";
-        private const string reEmbeddedIdentifier = @"(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*";
-        private const string reDocIdentifier = @"/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/";
-        private const string reFunctionArg = @"[$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?";
-        private const string reFunctionArgs = @"([$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)(\,\s*[$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)*";
-        private const string reFunction = @"function(\s+[$_a-zA-Z][$_a-z0-9A-Z]*)?\s*\((?:([$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)(\,\s*[$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)*)?\s*\)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?";
+        private const string reEmbeddedIdentifier = @"(?:" + reIdentifier + @")(?:\." + reIdentifier + @")*";
+        private const string reDocIdentifier = @"/\*\:\s*" + reEmbeddedIdentifier + @"\s*\*/";
+        private const string reFunctionArg = reIdentifier + @"\s*(?:" + reDocIdentifier + @")?";
+        private const string reFunctionArgs = @"(" + reFunctionArg + @")(\,\s*" + reFunctionArg + @")*";
+        private const string reFunction = @"function(\s+" + reIdentifier + @")?\s*\((?:" + reFunctionArgs + @")?\s*\)\s*(" + reDocIdentifier + @")?";
         
-        private const string reGlobalVariable = @"^var\s+([$_a-zA-Z][$_a-z0-9A-Z]*)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?\s*=\s*";
-        private const string reGlobalFunction = @"^function(\s+[$_a-zA-Z][$_a-z0-9A-Z]*)?\s*\((?:([$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)(\,\s*[$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)*)?\s*\)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?";
-        private const string reClassDefinition = @"^((?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*)\s*=\s*\{";
-        private const string reClassDefinition2 = @"^((?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*)\s*=\s*new\s+function(\s+[$_a-zA-Z][$_a-z0-9A-Z]*)?\s*\((?:([$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)(\,\s*[$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)*)?\s*\)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?";
-        private const string reClassDefinition3 = @"^((?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*?)\.prototype\s*=\s*\{";
-        private const string reClassDefinition4 = @"^var\s+([$_a-zA-Z][$_a-z0-9A-Z]*)\s*=\s*\{";
-        private const string reClassDefinition5 = @"^var\s+([$_a-zA-Z][$_a-z0-9A-Z]*)\s*=\s*new\s+function(\s+[$_a-zA-Z][$_a-z0-9A-Z]*)?\s*\((?:([$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)(\,\s*[$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)*)?\s*\)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?";
-        private const string reClassMethod = @"^((?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*)\s*=\s*function(\s+[$_a-zA-Z][$_a-z0-9A-Z]*)?\s*\((?:([$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)(\,\s*[$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)*)?\s*\)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?";
-        private const string reClassMethod2 = @"^([$_a-zA-Z][$_a-z0-9A-Z]*)\s*:\s*function(\s+[$_a-zA-Z][$_a-z0-9A-Z]*)?\s*\((?:([$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)(\,\s*[$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)*)?\s*\)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?";
-        private const string reClassProperty = @"^((?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?\s*=\s*";
-        private const string reClassProperty2 = @"^([$_a-zA-Z][$_a-z0-9A-Z]*)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?\s*:\s*";
-        private const string reObjectMethod = @"^((?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*?)\.prototype\.([$_a-zA-Z][$_a-z0-9A-Z]*)\s*=\s*function(\s+[$_a-zA-Z][$_a-z0-9A-Z]*)?\s*\((?:([$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)(\,\s*[$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)*)?\s*\)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?";
-        private const string reObjectMethod2 = @"^this\.([$_a-zA-Z][$_a-z0-9A-Z]*)\s*=\s*function(\s+[$_a-zA-Z][$_a-z0-9A-Z]*)?\s*\((?:([$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)(\,\s*[$_a-zA-Z][$_a-z0-9A-Z]*\s*(?:/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?)*)?\s*\)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?";
-        private const string reObjectProperty = @"^((?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*)?\.prototype\.([$_a-zA-Z][$_a-z0-9A-Z]*)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?\s*=\s*";
-        private const string reObjectProperty2 = @"^this\.([$_a-zA-Z][$_a-z0-9A-Z]*)\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)?\s*=\s*";
+        private const string reGlobalVariable = @"^var\s+(" + reIdentifier + @")\s*(" + reDocIdentifier + @")?" + reEquals;
+        private const string reGlobalFunction = @"^" + reFunction;
+        private const string reClassDefinition = @"^(" + reEmbeddedIdentifier + @")" + reEquals + @"\{";
+        private const string reClassDefinition2 = @"^(" + reEmbeddedIdentifier + @")" + reEquals + @"new\s+" + reFunction;
+        private const string reClassDefinition3 = @"^(" + reEmbeddedIdentifier + @"?)\.prototype" + reEquals + @"\{";
+        private const string reClassDefinition4 = @"^var\s+(" + reIdentifier + @")" + reEquals + @"\{";
+        private const string reClassDefinition5 = @"^var\s+(" + reIdentifier + @")" + reEquals + @"new\s+" + reFunction;
+        private const string reClassMethod = @"^(" + reEmbeddedIdentifier + @")" + reEquals + reFunction;
+        private const string reClassMethod2 = @"^(" + reIdentifier + @")\s*:\s*" + reFunction;
+        private const string reClassProperty = @"^(" + reEmbeddedIdentifier + @")\s*(" + reDocIdentifier + @")?" + reEquals;
+        private const string reClassProperty2 = @"^(" + reIdentifier + @")\s*(" + reDocIdentifier + @")?\s*:\s*";
+        private const string reObjectMethod = @"^(" + reEmbeddedIdentifier + @"?)\.prototype\.(" + reIdentifier + @")" + reEquals + reFunction;
+        private const string reObjectMethod2 = @"^this\.(" + reIdentifier + @")" + reEquals + reFunction;
+        private const string reObjectProperty = @"^(" + reEmbeddedIdentifier + @")?\.prototype\.(" + reIdentifier + @")\s*(" + reDocIdentifier + @")?" + reEquals;
+        private const string reObjectProperty2 = @"^this\.(" + reIdentifier + @")\s*(" + reDocIdentifier + @")?" + reEquals;
 
         private DocIterator iterator;
         private string lastClass;
@@ -477,7 +477,7 @@ namespace Eureka.Lib.Documentation
             for (int i = 0; i < paramNodes.Count; i++)
             {
                 XmlElement paramNode = paramNodes[i] as XmlElement;
-                Match match = Regex.Match(item.Code, @"(?<![$\w])" + Regex.Escape(paramNode.GetAttribute("name")) + @"\s*(/\*\:\s*(?:[$_a-zA-Z][$_a-z0-9A-Z]*)(?:\.[$_a-zA-Z][$_a-z0-9A-Z]*)*\s*\*/)");
+                Match match = Regex.Match(item.Code, @"(?<![$\w])" + Regex.Escape(paramNode.GetAttribute("name")) + @"\s*(" + reDocIdentifier + @")");
                 if (match.Success)
                 {
                     paramNode.SetAttribute("type", Regex.Replace(match.Groups[1].Value.Trim(), @"/\*:\s*(.+?)\s*\*/", "$1"));
