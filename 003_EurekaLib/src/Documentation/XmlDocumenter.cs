@@ -102,19 +102,19 @@ namespace Eureka.Lib.Documentation
                     ParseGlobalFunction(item);
                 }
             }
-            else if (Regex.IsMatch(item.Code, reClassDefinition4))
+            else if (Regex.IsMatch(item.Code, reVarClassDefinition))
             {
-                ParseClassDefSingleton4(item);
+                ParseClassDefVarSingleton(item);
             }
-            else if (Regex.IsMatch(item.Code, reClassDefinition5))
+            else if (Regex.IsMatch(item.Code, reVarNewClassDefinition))
             {
-                ParseClassDefSingleton5(item);
+                ParseClassDefVarNewSingleton(item);
             }
             else if (Regex.IsMatch(item.Code, reGlobalVariable))
             {
                 ParseGlobalVariable(item);
             }
-            else if (Regex.IsMatch(item.Code, reClassDefinition3))
+            else if (Regex.IsMatch(item.Code, rePrototypeClassDefinition))
             {
                 ParseClassDefPrototype(item);
             }
@@ -122,15 +122,15 @@ namespace Eureka.Lib.Documentation
             {
                 ParseClassDefSingleton(item);
             }
-            else if (Regex.IsMatch(item.Code, reClassDefinition2))
+            else if (Regex.IsMatch(item.Code, reNewClassDefinition))
             {
-                ParseClassDefSingleton2(item);
+                ParseClassDefNewSingleton(item);
             }
             else if (Regex.IsMatch(item.Code, reObjectMethod))
             {
                 ParseObjectMethod(item);
             }
-            else if (Regex.IsMatch(item.Code, reObjectMethod2))
+            else if (Regex.IsMatch(item.Code, reInlineObjectMethod))
             {
                 ParseInlineObjectMethod(item);
             }
@@ -138,7 +138,7 @@ namespace Eureka.Lib.Documentation
             {
                 ParseObjectProperty(item);
             }
-            else if (Regex.IsMatch(item.Code, reObjectProperty2))
+            else if (Regex.IsMatch(item.Code, reInlineObjectProperty))
             {
                 ParseInlineObjectProperty(item);
             }
@@ -153,7 +153,7 @@ namespace Eureka.Lib.Documentation
                     ParseClassMethod(item);
                 }
             }
-            else if (Regex.IsMatch(item.Code, reClassMethod2))
+            else if (Regex.IsMatch(item.Code, reLiteralClassMethod))
             {
                 ParseLiteralClassMethod(item);
             }
@@ -161,7 +161,7 @@ namespace Eureka.Lib.Documentation
             {
                 ParseClassProperty(item);
             }
-            else if (Regex.IsMatch(item.Code, reClassProperty2))
+            else if (Regex.IsMatch(item.Code, reLiteralClassProperty))
             {
                 ParseLiteralClassProperty(item);
             }
@@ -185,18 +185,18 @@ namespace Eureka.Lib.Documentation
         private const string reGlobalVariable = @"^var\s+(" + reIdentifier + @")\s*(" + reDocIdentifier + @")?" + reEquals;
         private const string reGlobalFunction = @"^" + reFunction;
         private const string reClassDefinition = @"^(" + reEmbeddedIdentifier + @")" + reEquals + @"\{";
-        private const string reClassDefinition2 = @"^(" + reEmbeddedIdentifier + @")" + reEquals + @"new\s+" + reFunction;
-        private const string reClassDefinition3 = @"^(" + reEmbeddedIdentifier + @"?)\.prototype" + reEquals + @"\{";
-        private const string reClassDefinition4 = @"^var\s+(" + reIdentifier + @")" + reEquals + @"\{";
-        private const string reClassDefinition5 = @"^var\s+(" + reIdentifier + @")" + reEquals + @"new\s+" + reFunction;
+        private const string reNewClassDefinition = @"^(" + reEmbeddedIdentifier + @")" + reEquals + @"new\s+" + reFunction;
+        private const string rePrototypeClassDefinition = @"^(" + reEmbeddedIdentifier + @"?)\.prototype" + reEquals + @"\{";
+        private const string reVarClassDefinition = @"^var\s+(" + reIdentifier + @")" + reEquals + @"\{";
+        private const string reVarNewClassDefinition = @"^var\s+(" + reIdentifier + @")" + reEquals + @"new\s+" + reFunction;
         private const string reClassMethod = @"^(" + reEmbeddedIdentifier + @")" + reEquals + reFunction;
-        private const string reClassMethod2 = @"^(" + reIdentifier + @")\s*:\s*" + reFunction;
+        private const string reLiteralClassMethod = @"^(" + reIdentifier + @")\s*:\s*" + reFunction;
         private const string reClassProperty = @"^(" + reEmbeddedIdentifier + @")\s*(" + reDocIdentifier + @")?" + reEquals;
-        private const string reClassProperty2 = @"^(" + reIdentifier + @")\s*(" + reDocIdentifier + @")?\s*:\s*";
+        private const string reLiteralClassProperty = @"^(" + reIdentifier + @")\s*(" + reDocIdentifier + @")?\s*:\s*";
         private const string reObjectMethod = @"^(" + reEmbeddedIdentifier + @"?)\.prototype\.(" + reIdentifier + @")" + reEquals + reFunction;
-        private const string reObjectMethod2 = @"^this\.(" + reIdentifier + @")" + reEquals + reFunction;
+        private const string reInlineObjectMethod = @"^this\.(" + reIdentifier + @")" + reEquals + reFunction;
         private const string reObjectProperty = @"^(" + reEmbeddedIdentifier + @")?\.prototype\.(" + reIdentifier + @")\s*(" + reDocIdentifier + @")?" + reEquals;
-        private const string reObjectProperty2 = @"^this\.(" + reIdentifier + @")\s*(" + reDocIdentifier + @")?" + reEquals;
+        private const string reInlineObjectProperty = @"^this\.(" + reIdentifier + @")\s*(" + reDocIdentifier + @")?" + reEquals;
 
         private DocIterator iterator;
         private string lastClass;
@@ -242,7 +242,7 @@ namespace Eureka.Lib.Documentation
 
         private void ParseInlineObjectMethod(DocItem item)
         {
-            Match match = Regex.Match(item.Code, reObjectMethod2);
+            Match match = Regex.Match(item.Code, reInlineObjectMethod);
             string name = match.Groups[1].Value.Trim();
             string dataType = GetLastDataType(match, "void");
             XmlElement methodNode = CreateFunctionNode(item, name, dataType);
@@ -276,7 +276,7 @@ namespace Eureka.Lib.Documentation
 
         private void ParseLiteralClassMethod(DocItem item)
         {
-            Match match = Regex.Match(item.Code, reClassMethod2);
+            Match match = Regex.Match(item.Code, reLiteralClassMethod);
             string name = match.Groups[1].Value.Trim();
             string dataType = GetLastDataType(match, "void");
             XmlElement methodNode = CreateFunctionNode(item, name, dataType);
@@ -307,7 +307,7 @@ namespace Eureka.Lib.Documentation
 
         private void ParseInlineObjectProperty(DocItem item)
         {
-            Match match = Regex.Match(item.Code, reObjectProperty2);
+            Match match = Regex.Match(item.Code, reInlineObjectProperty);
             string name = match.Groups[1].Value.Trim();
             string dataType = GetLastDataType(match, "Object");
             XmlElement propertyNode = CreatePropertyNode(item, name, dataType);
@@ -341,7 +341,7 @@ namespace Eureka.Lib.Documentation
 
         private void ParseLiteralClassProperty(DocItem item)
         {
-            Match match = Regex.Match(item.Code, reClassProperty2);
+            Match match = Regex.Match(item.Code, reLiteralClassProperty);
             string name = match.Groups[1].Value.Trim();
             string dataType = GetLastDataType(match, "Object");
             XmlElement propertyNode = CreatePropertyNode(item, name, dataType);
@@ -364,14 +364,14 @@ namespace Eureka.Lib.Documentation
 
         private void ParseClassDefPrototype(DocItem item)
         {
-            Match match = Regex.Match(item.Code, reClassDefinition3);
+            Match match = Regex.Match(item.Code, rePrototypeClassDefinition);
             lastClass = match.Groups[1].Value.Trim();
             lastClassIsStatic = false;
         }
 
-        private void ParseClassDefSingleton2(DocItem item)
+        private void ParseClassDefNewSingleton(DocItem item)
         {
-            CreateClassNode(item, reClassDefinition2, false);
+            CreateClassNode(item, reNewClassDefinition, false);
             lastClassIsStatic = true;
         }
 
@@ -387,15 +387,15 @@ namespace Eureka.Lib.Documentation
             lastClassIsStatic = false;
         }
 
-        private void ParseClassDefSingleton4(DocItem item)
+        private void ParseClassDefVarSingleton(DocItem item)
         {
-            CreateClassNode(item, reClassDefinition4, false);
+            CreateClassNode(item, reVarClassDefinition, false);
             lastClassIsStatic = true;
         }
 
-        private void ParseClassDefSingleton5(DocItem item)
+        private void ParseClassDefVarNewSingleton(DocItem item)
         {
-            CreateClassNode(item, reClassDefinition5, false);
+            CreateClassNode(item, reVarNewClassDefinition, false);
             lastClassIsStatic = true;
         }
 
