@@ -75,7 +75,7 @@ namespace Eureka.Lib.Core
 		public void AddRange(IBrowserInstance[] values)
 		{
 			for (int i = 0; i < values.Length; i++) {
-				this.Add(((IBrowserInstance) (values[i])));
+				this.Add(values[i]);
 			}
 		}
 

@@ -30,7 +30,7 @@ namespace Eureka.Lib.Memory
 			// Analyze object first
 			if((obj as IHTMLDOMNode).nodeType == 1)
 			{
-				IHTMLElement ele = (IHTMLElement)(obj as IHTMLDOMNode);
+				IHTMLElement ele = (IHTMLElement)obj;
 				objects.Add(
 					new JavaScriptMemoryChunk(
 						JavaScriptMemoryChunkType.HTMLElement, 
